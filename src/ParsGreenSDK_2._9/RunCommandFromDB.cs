@@ -27,6 +27,14 @@ public class RunCommandFromDB
     }
     #endregion
 
+    /// <summary>
+    /// ExcutionType of RunStoredProcedure
+    /// </summary>
+    public enum ReturnType
+    {
+        DataTable = 4
+    }
+
     private readonly SqlConnection con;
 
     /// <summary>
@@ -35,7 +43,7 @@ public class RunCommandFromDB
     public RunCommandFromDB(int DataBaseInUse)
     {
         string IPAddress  ;
-        IPAddress = "203.0.113.10";
+        IPAddress = System.Configuration.ConfigurationManager.AppSettings["DataBaseServer"];
         string strCon  = "Data Source=" + IPAddress + ";Initial Catalog=SabadDB;User Id=sa;Password=YOUR_DB_PASSWORD;" ;
         con = new System.Data.SqlClient.SqlConnection(strCon);
     }

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="BuyApp.asmx.cs" Class="BuyAppWebService.BuyApp" %>
