@@ -171,6 +171,7 @@ sealed class TdsSession(TcpClient client, NpgsqlDataSource db)
         }
         // decimal columns get the largest scale of their values
         var scales = types.Select((t, i) => rows.Select(r => r[i] is decimal d ? d.Scale : 0).DefaultIfEmpty(0).Max()).ToArray();
+        var typeInfos = types.Select((t, i) => TypeInfo(t, scales[i])).ToArray();
 
         w.Write((byte)0x81); // COLMETADATA
         w.Write((ushort)types.Length);
@@ -178,13 +179,13 @@ sealed class TdsSession(TcpClient client, NpgsqlDataSource db)
         {
             w.Write(0u); // user type
             w.Write((ushort)0x0001); // nullable
-            w.Write(TypeInfo(types[i], scales[i]));
+            w.Write(typeInfos[i]);
             BVarChar(w, names[i]);
         }
         foreach (var row in rows)
         {
             w.Write((byte)0xD1); // ROW
-            for (int i = 0; i < row.Length; i++) WriteValue(w, types[i], row[i], scales[i]);
+            for (int i = 0; i < row.Length; i++) WriteValue(w, typeInfos[i][0] == 0xE7, row[i], scales[i]);
         }
         Done(w, 0xFF, 0x0010, 0xC1, rows.Count); // DONEINPROC with the row count of the SELECT
         w.Write((byte)0x79); // RETURNSTATUS
@@ -253,9 +254,9 @@ sealed class TdsSession(TcpClient client, NpgsqlDataSource db)
         t == typeof(TimeSpan) ? [0x29, 7] : // TIMEN
         [0xE7, 0xFF, 0xFF, .. Collation]; // NVARCHAR(MAX) for text and every other type
 
-    static void WriteValue(BinaryWriter w, Type t, object value, int scale)
+    static void WriteValue(BinaryWriter w, bool text, object value, int scale)
     {
-        if (TypeInfo(t, scale)[0] == 0xE7)
+        if (text)
         {
             if (value is DBNull)
             {
