@@ -44,7 +44,7 @@ public class RunCommandFromDB
     {
         string IPAddress  ;
         IPAddress = System.Configuration.ConfigurationManager.AppSettings["DataBaseServer"];
-        string strCon  = "Data Source=" + IPAddress + ";Initial Catalog=SabadDB;User Id=sa;Password=YOUR_DB_PASSWORD;" ;
+        string strCon  = "Data Source=" + IPAddress + ";Initial Catalog=SabadDB;User Id=" + System.Configuration.ConfigurationManager.AppSettings["DataBaseUser"] + ";Password=" + System.Configuration.ConfigurationManager.AppSettings["DataBasePassword"] + ";" ;
         con = new System.Data.SqlClient.SqlConnection(strCon);
     }
 
@@ -55,7 +55,7 @@ public class RunCommandFromDB
     /// <param name="ExcutionType">
     /// 1:NonQuery - Executes the SQL command. Returns # of rows affecrted.
     /// 2:StringScalar - Executes the SQL command. Only returns the very first result. (inserted Id)
-    /// 3:DataReader - Executes the SQL command. Returns a data reader.
+    /// 3:DataReader - Executes the SQL command. Returns a data reader; closing it closes the connection.
     /// 4:ListOfDataTable - Executes the SQL command return result into a data table
     /// </param>
     /// <returns>Returns an object containing results from SQL command</returns>
@@ -97,8 +97,8 @@ public class RunCommandFromDB
 
                 case 3: //DataReader
                     {
-                        ret = cmd.ExecuteReader();
-                        break;
+                        ret = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                        return ret;
                     }
                 case 4: //ListOfDataTable
                     {
@@ -162,8 +162,8 @@ public class RunCommandFromDB
 
                 case 3: //DataReader
                     {
-                        ret = cmd.ExecuteReader();
-                        break;
+                        ret = cmd.ExecuteReader(CommandBehavior.CloseConnection);
+                        return ret;
                     }
                 case 4: //ListOfDataTable
                     {
@@ -253,7 +253,7 @@ public class RunCommandFromDB
                         SqlDataAdapter da = new SqlDataAdapter(cmd);
                         DataTable dtDt = new DataTable();
                         da.Fill(dtDt);
-                        ret = dtDt.Rows[0];
+                        ret = dtDt.Rows.Count > 0 ? dtDt.Rows[0] : null;
                         break;
                     }
                 case 4: //ListOfDataTable
