@@ -122,24 +122,9 @@ namespace BuyAppWebService
                                                                 , new object[] { twId, 2 }
                                                                 , (int)RunCommandFromDB.ReturnType.DataTable, false, false, ref res);
                 JObject ret = new JObject();
-                string rt1 = JsonTools.SerializeDataTable(tbl);
-
-                JToken js4 = JToken.Parse(rt1);
-
-
-                string rt2 = JsonTools.SerializeDataTable(tbl2);
-                JToken js5 = JToken.Parse(rt2);
-
-
-                string rt3 = JsonTools.SerializeDataTable(tbl3);
-
-                JToken js6 = JToken.Parse(rt3);
-
-
-
-                ret.Add("MallList", js4);
-                ret.Add("StoreList", js5);
-                ret.Add("OffList", js6);
+                ret.Add("MallList", JToken.Parse(JsonTools.SerializeDataTable(tbl)));
+                ret.Add("StoreList", JToken.Parse(JsonTools.SerializeDataTable(tbl2)));
+                ret.Add("OffList", JToken.Parse(JsonTools.SerializeDataTable(tbl3)));
 
 
 
