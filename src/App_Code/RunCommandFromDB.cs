@@ -42,8 +42,7 @@ public class RunCommandFromDB
     /// </summary>
     public RunCommandFromDB(int DataBaseInUse)
     {
-        string IPAddress  ;
-        IPAddress = System.Configuration.ConfigurationManager.AppSettings["DataBaseServer"];
+        string IPAddress = System.Configuration.ConfigurationManager.AppSettings["DataBaseServer"];
         string strCon  = "Data Source=" + IPAddress + ";Initial Catalog=SabadDB;User Id=" + System.Configuration.ConfigurationManager.AppSettings["DataBaseUser"] + ";Password=" + System.Configuration.ConfigurationManager.AppSettings["DataBasePassword"] + ";" ;
         con = new System.Data.SqlClient.SqlConnection(strCon);
     }
